@@ -64,7 +64,7 @@ namespace Valnonix.DigitalSigner
 		private void viewFileToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
 			string filesToBeExtractedTo = Properties.Settings.Default.outputFolderPath;
-			string folderMode = Properties.Settings.Default.folderMode;
+			string folderMode = Properties.Settings.Default.folderMode.ToString();
 			ArrayList arFilesToBeRemoved = new ArrayList();
 			ArrayList selectedFilesFullName = new ArrayList();
 			string tempOutputFolder ="";
@@ -358,16 +358,17 @@ namespace Valnonix.DigitalSigner
 			Thread.Sleep(1000);
 			slotRetrieve.ReportProgress(40);
 
-			//Initialize digital signer token library.
-			eToken.PKCS11.Initialize("etoken.dll");
-			// The true argument asks only for slots with a token present, so Length is the number
-			// of inserted tokens.
-			eToken.PKCS11.Slot[] slots = eToken.PKCS11.GetSlotList(true);
+			eToken.PKCS11.Slot[] slots = null;
 
 			try
 			{
-				// Reading Length throws when slots is null, and that marks the token driver as
-				// missing.
+				//Initialize digital signer token library.
+				eToken.PKCS11.Initialize("etoken.dll");
+				// The true argument asks only for slots with a token present, so Length is the number
+				// of inserted tokens.
+				slots = eToken.PKCS11.GetSlotList(true);
+				// A driver that cannot be loaded throws above, and reading Length throws when
+				// slots is null; either marks the token driver as missing.
 				int totalTokens = slots.Length;
 				noTknDriver = false;
 			}
