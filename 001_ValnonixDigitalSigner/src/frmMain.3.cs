@@ -571,30 +571,29 @@ namespace Valnonix.DigitalSigner
             string[] outputForSelectedSigOnly = new string[verifyResult.Count];
             string keyWord = "<Corrupted>";
 
-            // In this method the box text and its colour are reset once per line. The final state
-            // is the same as setting them once after the loop, because unfilled array slots are
-            // null.
             for (int count = 0; count < showSignerDetails.Count; count++)
             {
                 signerTemp[count] = (string)showSignerDetails[count];
-                txtSignerInfo.Lines = signerTemp;
+            }
+            // The box text and its colour are set once, after all the lines have been collected:
+            // a half-filled array has null slots, which TextBox.Lines rejects under Mono.
+            txtSignerInfo.Lines = signerTemp;
 
-                StringBuilder strBuilder = new StringBuilder();
-                foreach (string str in signerTemp)
-                {
-                    strBuilder.Append(str);
-                    // The '.' separator keeps two adjacent lines from joining into a false keyword
-                    // match.
-                    strBuilder.Append('.');
-                }
-                // The match is case-sensitive, so only the "<Corrupted>" lines turn the text red.
-                // The lower-case "<corrupted>" wording used in tsExtract_Click leaves it black.
-                if (strBuilder.ToString().IndexOf(keyWord) >= 0)
-                { txtSignerInfo.ForeColor = System.Drawing.Color.Red; }
-                else
-                {
-                    txtSignerInfo.ForeColor = System.Drawing.Color.Black;
-                }
+            StringBuilder strBuilder = new StringBuilder();
+            foreach (string str in signerTemp)
+            {
+                strBuilder.Append(str);
+                // The '.' separator keeps two adjacent lines from joining into a false keyword
+                // match.
+                strBuilder.Append('.');
+            }
+            // The match is case-sensitive, so only the "<Corrupted>" lines turn the text red.
+            // The lower-case "<corrupted>" wording used in tsExtract_Click leaves it black.
+            if (strBuilder.ToString().IndexOf(keyWord) >= 0)
+            { txtSignerInfo.ForeColor = System.Drawing.Color.Red; }
+            else
+            {
+                txtSignerInfo.ForeColor = System.Drawing.Color.Black;
             }
         }
 

@@ -87,8 +87,7 @@ namespace ValnonixDigitalSigner.Tests
                 }
                 finally
                 {
-                    signer.WaitUntil(() => !signer.Get<System.ComponentModel.BackgroundWorker>("keyStoreWorker").IsBusy);
-                    signer.Form.Close();
+                    signer.Idle();
                     signer.Form.Dispose();
                     answers.Clear();
                     Dialogs.Clear();
@@ -135,6 +134,8 @@ namespace ValnonixDigitalSigner.Tests
 
         private static void AnswerDialogs()
         {
+            // Mono shows a common dialog's form again each time, so it is answered each time.
+            answered.RemoveWhere(dialog => !dialog.Visible);
             foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
             {
                 if (dialog is frmMain || answered.Contains(dialog) || !dialog.Visible)
@@ -145,29 +146,14 @@ namespace ValnonixDigitalSigner.Tests
                 object answer = answers.Count > 0 ? answers.Dequeue() : DialogResult.OK;
                 MethodInvoker reply = () =>
                 {
-                    FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    Dialogs.Add(dialog.Text + ": " + (message != null ? message.GetValue(dialog) : string.Join(" ", Controls(dialog).OfType<Label>().Select(l => l.Text))));
-                    if (answer is Action<Form>)
+                    try
                     {
-                        ((Action<Form>)answer)(dialog);
+                        Reply(dialog, answer);
                     }
-                    else if (answer is string)
+                    catch (Exception e)
                     {
-                        object owner = dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-                        if (owner is FolderBrowserDialog)
-                        {
-                            typeof(FolderBrowserDialog).GetField("selectedPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, answer);
-                            dialog.DialogResult = DialogResult.OK;
-                        }
-                        else
-                        {
-                            Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = (string)answer;
-                            Controls(dialog).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
-                        }
-                    }
-                    else
-                    {
-                        dialog.DialogResult = (DialogResult)answer;
+                        Dialogs.Add("test helper: " + e.Message);
+                        dialog.DialogResult = DialogResult.Cancel;
                     }
                 };
                 if (dialog.InvokeRequired)
@@ -178,6 +164,34 @@ namespace ValnonixDigitalSigner.Tests
                 {
                     reply();
                 }
+            }
+        }
+
+        private static void Reply(Form dialog, object answer)
+        {
+            FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            Dialogs.Add(dialog.Text + ": " + (message != null ? message.GetValue(dialog) : string.Join(" ", Controls(dialog).OfType<Label>().Select(l => l.Text))));
+            if (answer is Action<Form>)
+            {
+                ((Action<Form>)answer)(dialog);
+            }
+            else if (answer is string)
+            {
+                object owner = dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                if (owner is FolderBrowserDialog)
+                {
+                    typeof(FolderBrowserDialog).GetField("selectedPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, answer);
+                    dialog.DialogResult = DialogResult.OK;
+                }
+                else
+                {
+                    Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = (string)answer;
+                    Controls(dialog).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+                }
+            }
+            else
+            {
+                dialog.DialogResult = (DialogResult)answer;
             }
         }
 
@@ -195,7 +209,12 @@ namespace ValnonixDigitalSigner.Tests
 
         public T Get<T>(string field)
         {
-            return (T)typeof(frmMain).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Form);
+            return Field<T>(Form, field);
+        }
+
+        public static T Field<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         public object Call(string method, params object[] args)
@@ -235,6 +254,12 @@ namespace ValnonixDigitalSigner.Tests
             get { return Get<TextBox>("txtSignerInfo"); }
         }
 
+        /// <summary>Waits for the token scan and the key store check to finish.</summary>
+        public void Idle()
+        {
+            WaitUntil(() => !Get<System.ComponentModel.BackgroundWorker>("keyStoreWorker").IsBusy && !Get<System.ComponentModel.BackgroundWorker>("slotRetrieve").IsBusy);
+        }
+
         public void WaitUntil(Func<bool> condition, int milliseconds = 20000)
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -272,10 +297,19 @@ namespace ValnonixDigitalSigner.Tests
             {
                 OpenFolder(Path.GetDirectoryName(file));
                 Hypercoder.Windows.Forms.FileList list = Get<Hypercoder.Windows.Forms.FileList>("fileList1");
-                list.SelectedIndices.Clear();
+                list.Refresh();
                 list.Items.Cast<ListViewItem>().First(i => i.Text == Path.GetFileName(file)).Selected = true;
                 Raise(list, "OnDoubleClick", EventArgs.Empty);
             }
+        }
+
+        /// <summary>Drops files on the Work Area as dragging them from the file list does: their paths.</summary>
+        public void Drop(params string[] files)
+        {
+            DragEventArgs drop = new DragEventArgs(new DataObject(files), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+            Raise(WorkArea, "OnDragEnter", drop);
+            Xunit.Assert.Equal(DragDropEffects.All, drop.Effect);
+            Raise(WorkArea, "OnDragDrop", drop);
         }
 
         public void Select(params int[] rows)
@@ -301,6 +335,17 @@ namespace ValnonixDigitalSigner.Tests
             string file = File(name, text);
             Assert(Form.crypto.Sign(new string[] { file }, new string[] { file + ".ent" }, 1).Contains(" : Signed"));
             return file + ".ent";
+        }
+
+        /// <summary>A copy of a signed file with one byte of the signed content changed.</summary>
+        public static string Tamper(string signedFile)
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(signedFile);
+            int at = System.Text.Encoding.ASCII.GetString(bytes).IndexOf("content");
+            bytes[at] ^= 0x20;
+            string tampered = Path.Combine(Path.GetDirectoryName(signedFile), "tampered.ent");
+            System.IO.File.WriteAllBytes(tampered, bytes);
+            return tampered;
         }
 
         private static void Assert(bool condition)
