@@ -32,6 +32,9 @@ namespace ValnonixDigitalSigner.Tests
 
         static Signer()
         {
+            // A program's base folder ends with a separator, and the form appends file names to
+            // it; the test host's does not.
+            AppDomain.CurrentDomain.SetData("APP_CONTEXT_BASE_DIRECTORY", AppContext.BaseDirectory.TrimEnd('/') + "/");
             // A DoEvents loop rather than Application.Run, which the Exit button would end.
             Thread thread = new Thread(() =>
             {
