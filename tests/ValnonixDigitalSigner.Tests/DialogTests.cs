@@ -21,6 +21,7 @@ namespace ValnonixDigitalSigner.Tests
                 {
                     Signer.Field<RadioButton>(f, "rbCustomFolder").Checked = true;
                     Signer.Field<TextBox>(f, "txtOutputFolder").Text = custom;
+                    Assert.True(Signer.Field<CheckBox>(f, "chkHashnQR").Checked);
                     Signer.Field<CheckBox>(f, "chkHashnQR").Checked = false;
                     Signer.Field<Button>(f, "btnOK").PerformClick();
                 }));
