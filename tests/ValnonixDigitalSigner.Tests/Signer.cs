@@ -237,6 +237,11 @@ namespace ValnonixDigitalSigner.Tests
             Pump(300);
         }
 
+        public static string[] Names(ListView list)
+        {
+            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
         public string Status
         {
             get { return Get<Label>("lblTokenInfo").Text; }

@@ -18,11 +18,6 @@ namespace ValnonixDigitalSigner.Tests
             Pki.Install();
         }
 
-        private static string[] Names(ListView list)
-        {
-            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-        }
-
         [Fact]
         public void Sign_in_mode_2_writes_an_ent_file_beside_each_file_and_asks_before_overwriting()
         {
@@ -31,7 +26,7 @@ namespace ValnonixDigitalSigner.Tests
             {
                 s.Queue(s.File("a.txt", "alpha"), s.File("b.txt", "beta"));
                 s.Click("tsSign");
-                Assert.Equal(new[] { "a.txt.ent", "b.txt.ent" }, Names(s.SignedFiles));
+                Assert.Equal(new[] { "a.txt.ent", "b.txt.ent" }, Signer.Names(s.SignedFiles));
                 Assert.Equal("Original Filename : b.txt", s.Form.crypto.Verify(new[] { Path.Combine(s.Dir, "ent", "b.txt.ent") })[2]);
                 Assert.Equal(Color.Red, s.Info.ForeColor);
                 Assert.Contains("Do not sign over the network drive.", s.Info.Text);
@@ -115,7 +110,7 @@ namespace ValnonixDigitalSigner.Tests
                 s.Click("tsExtract");
                 Assert.Equal("alpha", File.ReadAllText(Path.Combine(s.Dir, "_ent", "a.txt")));
                 Assert.Equal("beta", File.ReadAllText(Path.Combine(s.Dir, "_ent", "b.txt")));
-                Assert.Equal(new[] { "a.txt", "b.txt" }, Names(s.SignedFiles));
+                Assert.Equal(new[] { "a.txt", "b.txt" }, Signer.Names(s.SignedFiles));
 
                 string custom = Temp.Folder();
                 Settings.Default.folderMode = 3;

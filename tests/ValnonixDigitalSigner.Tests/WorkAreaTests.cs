@@ -11,11 +11,6 @@ namespace ValnonixDigitalSigner.Tests
     /// <summary>Browsing, queueing, refreshing, the lists and the Information Area menu.</summary>
     public class WorkAreaTests
     {
-        private static string[] Names(ListView list)
-        {
-            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-        }
-
         [Fact]
         public void The_tree_lists_a_folders_files_and_My_Computer_shows_the_second_list()
         {
@@ -25,7 +20,7 @@ namespace ValnonixDigitalSigner.Tests
                 s.File("a.txt", "a");
                 s.OpenFolder(s.Dir);
                 FileList files = s.Get<FileList>("fileList1");
-                Assert.Equal(new[] { "a.txt", "b.pdf" }, Names(files));
+                Assert.Equal(new[] { "a.txt", "b.pdf" }, Signer.Names(files));
                 Assert.Equal(s.Dir.Replace('/', '\\') + "\\a.txt", ((FileListItem)files.Items[0]).FilePath);
 
                 s.Get<FolderTree>("folderTree1").SelectNodeFromFullPath("My Computer");
@@ -50,7 +45,7 @@ namespace ValnonixDigitalSigner.Tests
                 Assert.False(s.Get<ToolStripButton>("tsViewDocument").Enabled);
                 s.Select(0);
                 s.Click("tsRemovefromList");
-                Assert.Equal(new[] { "b.ent" }, Names(s.WorkArea));
+                Assert.Equal(new[] { "b.ent" }, Signer.Names(s.WorkArea));
                 Assert.True(s.Get<ToolStripButton>("tsVerify").Enabled);
                 Assert.True(s.Get<ToolStripButton>("tsViewDocument").Enabled);
             });
@@ -67,14 +62,14 @@ namespace ValnonixDigitalSigner.Tests
                     archive.CreateEntry("inner.pdf");
                 }
                 s.OpenFolder(zip);
-                Assert.Equal(new[] { "docs.zip" }, Names(s.WorkArea));
+                Assert.Equal(new[] { "docs.zip" }, Signer.Names(s.WorkArea));
 
                 FileList files = s.Get<FileList>("fileList1");
                 Assert.Equal(zip.Replace('/', '\\') + "\\inner.pdf", ((FileListItem)files.Items[0]).FilePath);
                 files.Items[0].Selected = true;
                 Signer.Raise(files, "OnDoubleClick", EventArgs.Empty);
                 Assert.Equal(new[] { "Double-Click file: Attempting to add a file within a zip file. User is required to unzip the file first." }, Signer.TakeDialogs());
-                Assert.Equal(new[] { "docs.zip" }, Names(s.WorkArea));
+                Assert.Equal(new[] { "docs.zip" }, Signer.Names(s.WorkArea));
             });
         }
 
@@ -84,7 +79,7 @@ namespace ValnonixDigitalSigner.Tests
             Signer.With(s =>
             {
                 s.Drop(s.File("a.txt", "a").Replace('/', '\\'), s.File("b.txt", "b").Replace('/', '\\'));
-                Assert.Equal(new[] { "a.txt", "b.txt" }, Names(s.WorkArea));
+                Assert.Equal(new[] { "a.txt", "b.txt" }, Signer.Names(s.WorkArea));
                 Assert.False(s.Get<ToolStripButton>("tsViewDocument").Enabled);
             });
         }
@@ -105,7 +100,7 @@ namespace ValnonixDigitalSigner.Tests
                     Assert.NotSame(before, tree);
                     Assert.Same(tree, s.Get<Panel>("panel8").Controls[0]);
                     Assert.Equal(s.Dir.Replace('/', '\\'), tree.SelectedNode.FilePath);
-                    Assert.Contains(Path.GetFileName(added), Names(s.Get<FileList>("fileList1")));
+                    Assert.Contains(Path.GetFileName(added), Signer.Names(s.Get<FileList>("fileList1")));
                 }
             });
         }
@@ -123,7 +118,7 @@ namespace ValnonixDigitalSigner.Tests
                 Signer.Raise(s.Form, "OnKeyDown", new KeyEventArgs(Keys.Delete));
                 s.Select(0);
                 s.Click("removeSelectedItemsToolStripMenuItem");
-                Assert.Equal(new[] { "c.txt" }, Names(s.WorkArea));
+                Assert.Equal(new[] { "c.txt" }, Signer.Names(s.WorkArea));
 
                 s.SignedFiles.Items.Add("x.ent");
                 s.Click("clearToolStripMenuItem");
