@@ -341,7 +341,7 @@ namespace ValnonixDigitalSigner.Tests
         public string Signed(string name, string text)
         {
             string file = File(name, text);
-            Assert(Form.crypto.Sign(new string[] { file }, new string[] { file + ".ent" }, 1).Contains(" : Signed"));
+            Xunit.Assert.Contains(" : Signed", Form.crypto.Sign(new string[] { file }, new string[] { file + ".ent" }, 1));
             return file + ".ent";
         }
 
@@ -354,11 +354,6 @@ namespace ValnonixDigitalSigner.Tests
             string tampered = Path.Combine(Path.GetDirectoryName(signedFile), "tampered.ent");
             System.IO.File.WriteAllBytes(tampered, bytes);
             return tampered;
-        }
-
-        private static void Assert(bool condition)
-        {
-            Xunit.Assert.True(condition);
         }
     }
 
