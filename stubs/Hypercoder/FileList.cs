@@ -81,8 +81,11 @@ namespace Hypercoder.Windows.Forms
                     System.Array.Sort(files);
                     foreach (string file in files)
                     {
-                        FileInfo info = new FileInfo(file);
-                        Items.Add(new FileListItem(info.Name, node.FilePath.TrimEnd('\\') + "\\" + info.Name, info.Length));
+                        // The path is built first: under the root, Mono gives names such as
+                        // \/.dockerenv, which FileInfo reads as UNC paths.
+                        string path = node.FilePath.TrimEnd('\\') + "\\" + Path.GetFileName(file);
+                        FileInfo info = new FileInfo(path);
+                        Items.Add(new FileListItem(info.Name, path, info.Length));
                     }
                 }
             }

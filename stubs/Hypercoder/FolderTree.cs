@@ -30,6 +30,8 @@ namespace Hypercoder.Windows.Forms
             }
             Nodes.Add(computer);
             Nodes.Add(new FolderTreeNode("My Network Places", null));
+            // A Windows tree view always has a selected node once shown, which the form relies on.
+            SelectedNode = computer;
         }
 
         public new FolderTreeNode SelectedNode

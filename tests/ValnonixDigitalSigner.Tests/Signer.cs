@@ -215,9 +215,9 @@ namespace ValnonixDigitalSigner.Tests
             return Field<T>(Form, field);
         }
 
-        public static T Field<T>(object owner, string field)
+        public static T Field<T>(object owner, string field, Type declaredIn = null)
         {
-            return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+            return (T)(declaredIn ?? owner.GetType()).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         public object Call(string method, params object[] args)

@@ -23,6 +23,9 @@ namespace ValnonixDigitalSigner.Tests
                 Assert.Equal(new[] { "a.txt", "b.pdf" }, Signer.Names(files));
                 Assert.Equal(s.Dir.Replace('/', '\\') + "\\a.txt", ((FileListItem)files.Items[0]).FilePath);
 
+                s.Get<FolderTree>("folderTree1").SelectNodeFromFullPath("My Computer\\/");
+                Assert.Equal(Directory.GetFiles("/").Select(Path.GetFileName).OrderBy(n => n), Signer.Names(files).OrderBy(n => n));
+
                 s.Get<FolderTree>("folderTree1").SelectNodeFromFullPath("My Computer");
                 Assert.False(files.Visible);
                 Assert.True(s.Get<FileList>("fileList2").Visible);
@@ -90,6 +93,7 @@ namespace ValnonixDigitalSigner.Tests
             Signer.With(s =>
             {
                 s.File("a.txt", "a");
+                s.Click("tsRefresh");
                 s.OpenFolder(s.Dir);
                 foreach (Action refresh in new Action[] { () => s.Click("tsRefresh"), () => Signer.Raise(s.Form, "OnKeyDown", new KeyEventArgs(Keys.F5)) })
                 {
@@ -163,6 +167,14 @@ namespace ValnonixDigitalSigner.Tests
             Signer.With(s =>
             {
                 s.Info.Text = "Signer DN : CN=Test User";
+                // A right-click sends WM_CONTEXTMENU; the box must show the form's menu, not its own
+                // (Mono's own menu would hold the test's thread, so it is ruled out first).
+                Assert.Null(Signer.Field<ContextMenu>(s.Info, "context_menu", typeof(Control)));
+                Message rightClick = Message.Create(s.Info.Handle, 0x7B, s.Info.Handle, IntPtr.Zero);
+                typeof(TextBox).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(s.Info, new object[] { rightClick });
+                ContextMenuStrip menu = s.Get<ContextMenuStrip>("ctxMenuSignerInfo");
+                Assert.True(menu.Visible);
+                menu.Close();
                 s.Click("tsCopy");
                 s.Click("tsSaveInfoAreaData");
                 Assert.Equal(new[] { "Copy: Please highlight text before saving to file.", "Save Information Area: Please highlight text before saving to file." }, Signer.TakeDialogs());
