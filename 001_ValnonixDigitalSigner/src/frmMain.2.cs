@@ -17,7 +17,7 @@ namespace Valnonix.DigitalSigner
 		#region "Events"
 		private void fileList1_DoubleClick(object sender, System.EventArgs e)
 		{
-            string my_full_path = fileList1.SelectedItems[0].FilePath;
+            string my_full_path = fileList1.SelectedItems.Count > 0 ? fileList1.SelectedItems[0].FilePath : "";
             bool badt = false;
             if (my_full_path.ToUpper().Contains(".ZIP\\"))
             {
@@ -95,6 +95,7 @@ namespace Valnonix.DigitalSigner
 			// The tree is rebuilt from scratch to reread the disk. Its properties and AfterSelect
 			// handler must be set again on the new instance.
 			panel8.Controls.Remove(this.folderTree1);
+			this.folderTree1.Dispose();
 
 			this.folderTree1 = new Hypercoder.Windows.Forms.FolderTree();
 
@@ -242,7 +243,7 @@ namespace Valnonix.DigitalSigner
 				}
 				// Temp files are moved to their destinations only when neither failure text
 				// appears in the signing result.
-				if (result.ToUpper().IndexOf("SIGN FAILED") <=0 && result.ToUpper().IndexOf("SIGNTOFOLDER FAILED") <=0)
+				if (result.ToUpper().IndexOf("SIGN FAILED") <0 && result.ToUpper().IndexOf("SIGNTOFOLDER FAILED") <0)
 				{
 					for (int i=0;i<outputFile.Length;i++)
 					{
@@ -625,7 +626,7 @@ namespace Valnonix.DigitalSigner
 					result = crypto.Sign(inputFile, tmp_outputFile, 1);
 				}
 				// The move loop runs only when the result holds neither failure text.
-				if (result.IndexOf("Sign Failed") <=0 && result.IndexOf("SignToFolder Failed") <=0)
+				if (result.IndexOf("Sign Failed") <0 && result.IndexOf("SignToFolder Failed") <0)
 				{
 					for (int i=0;i<outputFile.Length;i++)
 					{

@@ -14,8 +14,8 @@ namespace Valnonix.DigitalSigner
 		/// <summary>
 		/// Shows the one selected Work Area file. A .ENT package is first unpacked into its own
 		/// temp folder and its signer text is shown. Any other file is opened as it is through its
-		/// shell association. The outer catch is empty, so the no-selection and multi-selection
-		/// messages thrown here are never shown to the user.
+		/// shell association. The no-selection and multi-selection messages thrown here are shown
+		/// by the outer catch.
 		/// </summary>
 		private void tsViewDocument_Click(object sender, System.EventArgs e)
 		{
@@ -75,6 +75,9 @@ namespace Valnonix.DigitalSigner
 						// extractToolStripMenuItem_Click. Only the first result string is used,
 						// because exactly one file is passed in.
 						result[0] = crypto.ExtractToFolder(filesToExtractZip, outputPath[0],1)[0];
+						// The failure check below reads the result as it came back, before the
+						// branches swap its marker for the user's message.
+						string extractResult = result[0];
 
 						// Only the first marker that matches is handled. These first four branches
 						// swap just the marker phrase and keep the rest of the result text around
@@ -137,7 +140,7 @@ namespace Valnonix.DigitalSigner
 						// The test is made in upper case, so any casing of "verify failed"
 						// matches. A match only counts when it starts after the first character of
 						// the text.
-						if(result[0].ToUpper().IndexOf("VERIFY FAILED")>0)
+						if(extractResult.ToUpper().IndexOf("VERIFY FAILED")>0)
 						{
 							errorOccured = true;
 						}
@@ -145,13 +148,13 @@ namespace Valnonix.DigitalSigner
 						{
 							// GetFiles returns full paths, and Path.Combine returns its second
 							// argument when that argument is rooted. So strViewFile ends up being
-							// the file's own full path. If the folder is empty, files[0] throws,
-							// and the empty outer catch ends the view quietly.
+							// the file's own full path. An empty folder gives no pages, and only
+							// the result text is shown.
 							files = System.IO.Directory.GetFiles(tempDirCreated);
 							// Each extracted file counts as one page. Only a count of exactly 1 is
 							// launched below.
 							numPages = files.Length;
-							strViewFile = Path.Combine(tempDirCreated, files[0]);
+							strViewFile = numPages == 0 ? "" : Path.Combine(tempDirCreated, files[0]);
 
 							string[] signerTemp4;
 							signerTemp4 = new string[2]{result[0],string.Empty};
@@ -175,11 +178,12 @@ namespace Valnonix.DigitalSigner
 							p.StartInfo.FileName = strViewFile;
 							p.StartInfo.WindowStyle=ProcessWindowStyle.Normal;
 							p.Start();
+							// The process object is released once the launch is done; the
+							// started program goes on.
+							p.Dispose();
 						}
 						catch (Exception)
 						{
-							// The process object is released only when the launch fails. A
-							// successful launch keeps it.
 							p.Dispose();
 							MessageBox.Show("Unable to view selected document.","View File",MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
 						}
@@ -193,8 +197,9 @@ namespace Valnonix.DigitalSigner
 					}
 				}//else
 			}//try
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message,"View File",MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
 			}
 			finally
 			{
@@ -302,6 +307,9 @@ namespace Valnonix.DigitalSigner
 
                         string[] filesToExtractZip2 = new string[] { filesToExtract[j] };
                         result[j] = crypto.ExtractToFolder(filesToExtractZip2, tempDirCreated2, 0)[0];
+                        // The failure check below reads the result as it came back, before the
+                        // branches swap its marker for the user's message.
+                        string extractResult = result[j];
 
                         if (result[j].IndexOf("ASN.1 Decoding Fail") >= 0)
                         {
@@ -375,7 +383,7 @@ namespace Valnonix.DigitalSigner
                         verifyResult.Add(string.Empty);
                         // The searches run on the upper-cased result. A match only counts when it
                         // starts after the first character.
-                        if (result[j].ToUpper().IndexOf("EXTRACTTOFOLDER FAILED") > 0 || result[j].ToUpper().IndexOf("VERIFY FAILED") > 0 || result[j].ToUpper().IndexOf("VERICATION INCOMPLETE") > 0)
+                        if (extractResult.ToUpper().IndexOf("EXTRACTTOFOLDER FAILED") > 0 || extractResult.ToUpper().IndexOf("VERIFY FAILED") > 0 || extractResult.ToUpper().IndexOf("VERIFICATION INCOMPLETE") > 0)
                         {
                             errorOccured = true;
                         }
@@ -674,6 +682,9 @@ namespace Valnonix.DigitalSigner
 						
 						string[] filesToExtractZip2= new string[]{filesToExtract[j]};
 						result[j] = crypto.ExtractToFolder(filesToExtractZip2,tempDirCreated2, 1)[0];
+						// The failure check below reads the result as it came back, before the
+						// branches swap its marker for the user's message.
+						string extractResult = result[j];
 
 						if (result[j].IndexOf("ASN.1 Decoding Fail") >=0)
 						{
@@ -741,7 +752,7 @@ namespace Valnonix.DigitalSigner
 						verifyResult.Add(string.Empty);
 						// The searches run on the upper-cased result. A match only counts when it
 						// starts after the first character.
-						if(result[j].ToUpper().IndexOf("EXTRACTTOFOLDER FAILED")>0 || result[j].ToUpper().IndexOf("VERIFY FAILED")>0 || result[j].ToUpper().IndexOf("VERICATION INCOMPLETE")>0)
+						if(extractResult.ToUpper().IndexOf("EXTRACTTOFOLDER FAILED")>0 || extractResult.ToUpper().IndexOf("VERIFY FAILED")>0 || extractResult.ToUpper().IndexOf("VERIFICATION INCOMPLETE")>0)
 						{
 							errorOccured = true;
 						}
@@ -953,6 +964,7 @@ namespace Valnonix.DigitalSigner
 				string directoryNodePath = folderTree1.SelectedNode.FilePath;								
 				
 				panel8.Controls.Remove(folderTree1);
+				folderTree1.Dispose();
 				// The new tree needs the same properties and AfterSelect handler as the one built
 				// by the designer, or selection events stop reaching this form.
 				folderTree1 = new FolderTree(); // Recreate tree.

@@ -101,6 +101,9 @@ namespace Valnonix.DigitalSigner
 					// ExtractToFolder returns one message string per input file; known error texts
 					// in it are swapped below for one general message for the user.
 					extractedOutputPath[0] = crypto.ExtractToFolder(toBeViewed,tempOutputFolder,1)[0];
+					// The failure check below reads the result as it came back, before the
+					// branches swap its marker for the user's message.
+					string extractResult = extractedOutputPath[0];
 					if(extractedOutputPath[0].IndexOf("ASN.1 Decoding Fail") >= 0)
 					{
 						extractedOutputPath[0] = extractedOutputPath[0].Replace("ASN.1 Decoding Fail","File is either corrupted or not a valid signed file");
@@ -155,17 +158,18 @@ namespace Valnonix.DigitalSigner
 					}
 					// The check uses > 0, not >= 0, so a message that begins with VERIFY FAILED at
 					// position 0 is not flagged here.
-					if(extractedOutputPath[0].ToUpper().IndexOf("VERIFY FAILED") > 0)
+					if(extractResult.ToUpper().IndexOf("VERIFY FAILED") > 0)
 					{
 						errorIndicator = true;
 					}
 					else
 					{
 						// Counts the files actually extracted: exactly one is opened with its
-						// default program, more than one makes the user open them by hand.
+						// default program, more than one makes the user open them by hand, and
+						// none leaves only the result text.
 						filePaths = Directory.GetFiles(tempOutputFolder);
 						totalExtractedFile = filePaths.Length;
-						tempExtractedOutputFile = Path.Combine(tempOutputFolder,filePaths[0]);
+						tempExtractedOutputFile = totalExtractedFile == 0 ? "" : Path.Combine(tempOutputFolder,filePaths[0]);
 						string [] displayText = {extractedOutputPath[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
@@ -186,6 +190,7 @@ namespace Valnonix.DigitalSigner
                         process.StartInfo.FileName = tempExtractedOutputFile;
                         process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
                         process.Start();
+                        process.Close();
                     }
 					catch (Exception exx)
 					{
@@ -200,7 +205,7 @@ namespace Valnonix.DigitalSigner
 			}
 			catch (Exception ex)
 			{
-				//display nothing
+				MessageBox.Show(ex.Message,"View File",MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
 			}
 			//delete temp folder and its content
 			finally

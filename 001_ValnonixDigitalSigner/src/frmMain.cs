@@ -243,9 +243,10 @@ namespace Valnonix.DigitalSigner
                 X509Certificate2Collection cers = store2.Certificates.Find(X509FindType.FindByIssuerDistinguishedName, CAName, false);
                 keyStoreWorker.ReportProgress(40);
                 // Signing is refused unless a root in the current user store was issued by the
-                // configured CA. Because this throws, store2 is not closed on that path.
+                // configured CA. The store is closed before that refusal is thrown.
                 if (cers.Count == 0)
                 {
+                   store2.Close();
                    throw new Exception("Please install Valnonix CA Certificate before signing !");
                 }
                 store2.Close();
@@ -317,10 +318,10 @@ namespace Valnonix.DigitalSigner
                         {
                             MessageBox.Show("User certificate expires in " + Convert.ToString(Math.Floor(t.TotalDays)) + " days. User is required to login to the token before expiry via Entrust Certificate Agent for auto renewal of certificate.", "User Information", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                         }
-                        // The extension is read as a formatted string, not decoded as ASN.1; if
-                        // the certificate lacks it, the indexer returns null and the catch below
-                        // reports the exception.
-                        string ASN1format = cryptoCerts[0].Extensions["2.5.29.16"].Format(true).Trim();
+                        // The extension is read as a formatted string, not decoded as ASN.1; a
+                        // certificate without it gives an empty string, and no key reminder is
+                        // derived.
+                        string ASN1format = cryptoCerts[0].Extensions["2.5.29.16"] == null ? "" : cryptoCerts[0].Extensions["2.5.29.16"].Format(true).Trim();
                         String New_ASN1 = ASN1format.Replace(" ", "");
                         int New_ASN1_len = New_ASN1.Length;
 
@@ -353,7 +354,7 @@ namespace Valnonix.DigitalSigner
                             eespExtract_Priv_keys(not_after, Expire_t, Expiry_date);
                         }
 
-                        else
+                        else if (ASN1format != "")
                         {
                             // The hex layout is expected to be "30 LL 80 .. 81 ..": two hex digits
                             // per byte, separated by single spaces.
@@ -659,8 +660,8 @@ namespace Valnonix.DigitalSigner
 
 
         /// <summary>
-        /// Rearranges a subject DN into "serialNumber=..., cn=..., ou=..., o=..., c=...". A DN with
-        /// no serialNumber, or with the required separator missing, makes Substring throw.
+        /// Rearranges a subject DN into "serialNumber=... + cn=..., ou=..., o=..., c=...". A DN with
+        /// no serialNumber makes IndexOfAny throw; an attribute that is missing is left out.
         /// </summary>
         private String formatDN(String DN)
         {
@@ -687,27 +688,33 @@ namespace Valnonix.DigitalSigner
                 // Handles a serial number joined after another RDN with "+". It is cut up to the
                 // first ", " in the string, which must come after it.
                 partnerIDAttribute = cleanedDN.Substring(index_number, cleanedDN.IndexOf(", ") - index_number);
-                // The replacement is made on the original DN. If the serial number was printed as
-                // an OID, its text is not found there and stays in place.
-                cleanedDN = DN.Replace(partnerIDAttribute, "");
+                // The replacement is made on the renamed DN, so a serial number printed as an OID
+                // is found there too.
+                cleanedDN = cleanedDN.Replace(partnerIDAttribute, "");
                 partnerIDAttribute = partnerIDAttribute.Replace("+ ", "");
             }
             else
             {
                 index_number = cleanedDN.ToLower().IndexOf("serialnumber=");
-                // Handles a serial number placed before a " +". For example, "SERIALNUMBER=123 +
-                // CN=A, O=B, C=C" gives "SERIALNUMBER=123".
-                partnerIDAttribute = cleanedDN.Substring(index_number, cleanedDN.IndexOf(" +") - index_number);
-                cleanedDN = DN.Replace(partnerIDAttribute, "");
+                // Handles a serial number placed before a " +", or an RDN of its own, which ends
+                // at the next "," or at the end. For example, "SERIALNUMBER=123 + CN=A, O=B,
+                // C=C" gives "SERIALNUMBER=123".
+                iPosAfter = cleanedDN.IndexOfAny(new char[] { '+', ',' }, index_number);
+                partnerIDAttribute = cleanedDN.Substring(index_number, (iPosAfter < 0 ? cleanedDN.Length : iPosAfter) - index_number).Trim();
+                cleanedDN = cleanedDN.Replace(partnerIDAttribute, "");
             }
 
             formatedDN = partnerIDAttribute + " + ";
 
             while (i < DN_attributes.Length)
             {
-                // Each attribute name must be present in the DN. IndexOf returns -1, and the
-                // IndexOf call on the next line throws.
+                // An attribute name that is not in the DN is skipped.
                 iPos = cleanedDN.ToLower().IndexOf(DN_attributes[i]);
+                if (iPos < 0)
+                {
+                    i++;
+                    continue;
+                }
                 iPosAfter = cleanedDN.IndexOf(",", iPos, (cleanedDN.Length - iPos));
                 if (iPosAfter < 0)
                 {
@@ -780,7 +787,8 @@ namespace Valnonix.DigitalSigner
                 {
                     // Searches item text, which is the file name, against the full path. Whether a
                     // duplicate is caught depends on that match.
-                    if (lvFilesToBeSigned.FindItemWithText(dropped[i]) == null)
+                    // A dropped folder is not a file to sign and is left out.
+                    if (lvFilesToBeSigned.FindItemWithText(dropped[i]) == null && File.Exists(dropped[i]))
                     {
                         FileInfo fi = new FileInfo(dropped[i]);
                         ListViewItem item2add = new ListViewItem(fi.Name);

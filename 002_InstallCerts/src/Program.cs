@@ -14,9 +14,10 @@ namespace Install_Certs
 
             try
             {
-                // The log file opens before any certificate work, so a missing logs folder beside
-                // the executable throws here and nothing at all is installed.
+                // The log file opens before any certificate work, in a logs folder beside the
+                // executable that is created when it is missing.
                 AppPath =   Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                Directory.CreateDirectory($@"{AppPath}\logs");
                 using (TextWriter tw2 = new StreamWriter($@"{AppPath}\logs\install.log"))
                 {
                     tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Beginning Installation of CA Certs and NConfig.ini...");
@@ -153,8 +154,10 @@ namespace Install_Certs
             }
             catch (Exception e)
             {
-                // All failures end up here, and only the message is printed. Certificates added
-                // before the failure stay installed, and nothing is written to the install log.
+                // All failures end up here: the message is printed and the exit code is 1.
+                // Certificates added before the failure stay installed, and nothing is written to
+                // the install log.
+                Environment.ExitCode = 1;
                 Console.WriteLine(e.Message);
                 Console.WriteLine("Press any key...");
                 // Console.Read waits for Enter when input is line-buffered, despite the prompt

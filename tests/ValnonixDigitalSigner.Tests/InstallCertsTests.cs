@@ -12,15 +12,11 @@ namespace ValnonixDigitalSigner.Tests
     {
         private static readonly string Ini = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\NConfig.ini";
 
-        /// <summary>The exe in a folder of its own, with the logs folder and the stand-in CA certificates.</summary>
-        private static string Layout(bool logs = true)
+        /// <summary>The exe in a folder of its own, with the stand-in CA certificates.</summary>
+        private static string Layout()
         {
             string folder = Temp.Folder();
             File.Copy(Path.Combine(AppContext.BaseDirectory, "InstallCerts.exe"), Path.Combine(folder, "InstallCerts.exe"));
-            if (logs)
-            {
-                Directory.CreateDirectory(Path.Combine(folder, "logs"));
-            }
             string repo = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(repo, "stubs")))
             {
@@ -56,16 +52,12 @@ namespace ValnonixDigitalSigner.Tests
         }
 
         [Fact]
-        public void A_missing_logs_folder_or_certificate_stops_the_install_with_its_message()
+        public void A_missing_certificate_stops_the_install_with_its_message()
         {
             File.Delete(Ini);
-            string output = Pki.Run("mono", "InstallCerts.exe", Layout(logs: false));
-            Assert.Contains("install.log", output);
-            Assert.EndsWith("Press any key...", output.Trim());
-
             string folder = Layout();
             File.Delete(Path.Combine(folder, "Valnonix CA", "Valnonix CA 3.cer"));
-            output = Pki.Run("mono", "InstallCerts.exe", folder);
+            string output = Pki.Run("mono", "InstallCerts.exe", folder);
             Assert.Contains("Could not find file \"" + folder + "/Valnonix CA/Valnonix CA 3.cer\"\nPress any key...", output);
             Assert.False(File.Exists(Ini));
         }

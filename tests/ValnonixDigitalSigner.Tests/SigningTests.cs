@@ -126,13 +126,17 @@ namespace ValnonixDigitalSigner.Tests
         }
 
         [Fact]
-        public void View_unpacks_a_signed_file_before_opening_and_starts_any_other_file_as_it_is()
+        public void View_unpacks_a_signed_file_before_opening_and_starts_any_other_file_as_it_is_and_needs_a_selection()
         {
             Signer.With(s =>
             {
                 string started = Path.Combine(s.Dir, "started");
                 string program = s.File("open.sh", "#!/bin/sh\ntouch '" + started + "'\n");
                 Pki.Run("chmod", "+x \"" + program + "\"");
+                s.Click("tsViewDocument");
+                s.Click("viewFileToolStripMenuItem");
+                Assert.Equal(new[] { "View File: No files have been selected in the Work Area for viewing.",
+                    "View File: No files have been selected in the Work Area for viewing." }, Signer.TakeDialogs());
                 s.Queue(s.Signed("a.txt", "alpha"), program);
 
                 s.Select(0);

@@ -103,13 +103,15 @@ namespace ValnonixDigitalSigner.Tests
         }
 
         [Fact]
-        public void FormatDN_puts_the_serial_number_first_wherever_it_stands()
+        public void FormatDN_puts_the_serial_number_first_wherever_it_stands_and_leaves_out_a_missing_attribute()
         {
             Signer.With(s =>
             {
                 const string expected = "serialNumber=S1234567A + CN=Test User, OU=Signers, O=Valnonix, C=SG";
                 Assert.Equal(expected, s.Call("formatDN", "SERIALNUMBER=S1234567A + CN=Test User, OU=Signers, O=Valnonix, C=SG"));
                 Assert.Equal(expected, s.Call("formatDN", "CN=Test User + SERIALNUMBER=S1234567A, OU=Signers, O=Valnonix, C=SG"));
+                Assert.Equal(expected, s.Call("formatDN", "SERIALNUMBER=S1234567A, CN=Test User, OU=Signers, O=Valnonix, C=SG"));
+                Assert.Equal("serialNumber=S1234567A + CN=Test User, O=Valnonix, C=SG", s.Call("formatDN", "SERIALNUMBER=S1234567A + CN=Test User, O=Valnonix, C=SG"));
             });
         }
 
