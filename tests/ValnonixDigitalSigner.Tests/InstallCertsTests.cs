@@ -12,11 +12,12 @@ namespace ValnonixDigitalSigner.Tests
     {
         private static readonly string Ini = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\NConfig.ini";
 
-        /// <summary>The exe in a folder of its own, with the stand-in CA certificates.</summary>
+        /// <summary>The exe in a folder of its own, with the logs folder and the stand-in CA certificates.</summary>
         private static string Layout()
         {
             string folder = Temp.Folder();
             File.Copy(Path.Combine(AppContext.BaseDirectory, "InstallCerts.exe"), Path.Combine(folder, "InstallCerts.exe"));
+            Directory.CreateDirectory(Path.Combine(folder, "logs"));
             string repo = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(repo, "stubs")))
             {

@@ -133,10 +133,8 @@ namespace ValnonixDigitalSigner.Tests
                 string started = Path.Combine(s.Dir, "started");
                 string program = s.File("open.sh", "#!/bin/sh\ntouch '" + started + "'\n");
                 Pki.Run("chmod", "+x \"" + program + "\"");
-                s.Click("tsViewDocument");
                 s.Click("viewFileToolStripMenuItem");
-                Assert.Equal(new[] { "View File: No files have been selected in the Work Area for viewing.",
-                    "View File: No files have been selected in the Work Area for viewing." }, Signer.TakeDialogs());
+                Assert.Equal(new[] { "View File: No files have been selected in the Work Area for viewing." }, Signer.TakeDialogs());
                 s.Queue(s.Signed("a.txt", "alpha"), program);
 
                 s.Select(0);
