@@ -151,18 +151,16 @@ namespace Valnonix.DigitalSigner
                 {
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.OpenExistingOnly);
-                    X509Certificate2Enumerator enumerator = store.Certificates.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    foreach (X509Certificate2 cert in store.Certificates)
                     {
-                        X509Certificate2 cert = enumerator.Current;
                         try
                         {
                             // The cast throws for keys that are not RSA, and the empty catch skips
                             // that certificate.
-                            System.Security.Cryptography.RSACryptoServiceProvider rSACryptoServiceProvider = (System.Security.Cryptography.RSACryptoServiceProvider)cert.PrivateKey;
-                            if (rSACryptoServiceProvider != null)
+                            System.Security.Cryptography.RSACryptoServiceProvider rsaProvider = (System.Security.Cryptography.RSACryptoServiceProvider)cert.PrivateKey;
+                            if (rsaProvider != null)
                             {
-                                if (rSACryptoServiceProvider.CspKeyContainerInfo.ProviderName == "eToken Base Cryptographic Provider")
+                                if (rsaProvider.CspKeyContainerInfo.ProviderName == "eToken Base Cryptographic Provider")
                                 {
                                 }
                             }
@@ -221,8 +219,7 @@ namespace Valnonix.DigitalSigner
         private void keyStoreWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             X509Certificate2Collection cryptoCerts = new X509Certificate2Collection();
-            int findCert;
-            findCert = (int)e.Argument;
+            int findCert = (int)e.Argument;
 
             try
             {
@@ -258,10 +255,8 @@ namespace Valnonix.DigitalSigner
                 X509Certificate2Collection certCollection = store.Certificates.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 keyStoreWorker.ReportProgress(50);
                 DSCrypto oCrypto = new DSCrypto();
-                X509Certificate2Enumerator enumerator = certCollection.GetEnumerator();
-                while (enumerator.MoveNext())
+                foreach (X509Certificate2 cert in certCollection)
                 {
-                    X509Certificate2 cert = enumerator.Current;
                     // The authority key check comes before the key lookup, so certificates from
                     // other issuers never touch the private key.
                     if (oCrypto.CheckAuthorityKeyIdentifier(cert) && (cert.HasPrivateKey))
@@ -303,12 +298,9 @@ namespace Valnonix.DigitalSigner
                     {
                         txtLoggedInUser.Invoke(new MethodInvoker(delegate() { txtLoggedInUser.Text = formatDN(cryptoCerts[0].Subject); }));
                         lblCertExpiry.Invoke(new MethodInvoker(delegate() { lblCertExpiry.Text = cryptoCerts[0].NotAfter.ToString("dd MMM yyyy HH:mm:ss"); }));
-                        TimeSpan t;
-                        t = new TimeSpan();
-
                         // A negative TotalDays means the certificate has already expired. For
                         // example, a NotAfter 3.6 days ahead shows as 3 days after Math.Floor.
-                        t = cryptoCerts[0].NotAfter - System.DateTime.Now;
+                        TimeSpan t = cryptoCerts[0].NotAfter - System.DateTime.Now;
 
                         if (t.TotalDays < 0)
                         {
@@ -322,11 +314,8 @@ namespace Valnonix.DigitalSigner
                         // certificate without it gives an empty string, and no key reminder is
                         // derived.
                         string ASN1format = cryptoCerts[0].Extensions["2.5.29.16"] == null ? "" : cryptoCerts[0].Extensions["2.5.29.16"].Format(true).Trim();
-                        String New_ASN1 = ASN1format.Replace(" ", "");
-                        int New_ASN1_len = New_ASN1.Length;
 
-                        TimeSpan Expire_t; Expire_t = new TimeSpan();
-                        Expire_t = cryptoCerts[0].NotAfter - System.DateTime.Now;
+                        TimeSpan Expire_t = cryptoCerts[0].NotAfter - System.DateTime.Now;
 
                         string Expiry_date = cryptoCerts[0].NotAfter.ToString("dd-MMM-yyyy");
 
@@ -338,7 +327,6 @@ namespace Valnonix.DigitalSigner
 
                             int index1 = ASN1format.IndexOf("Not before");
                             int index2 = ASN1format.IndexOf("Not after");
-                            int len2 = ASN1format.Length;
 
                             // The result of this Substring is discarded. Only the text after "Not
                             // after" is used.
@@ -411,10 +399,8 @@ namespace Valnonix.DigitalSigner
         /// </summary>
         private TimeSpan getPrivKeyExpiry(String ASN1format, TimeSpan SK_days_left, string sign_key_expiry)
         {
-            TimeSpan PK_days_left; PK_days_left = new TimeSpan();
-            Boolean b_eesp_CERT = false;
+            TimeSpan PK_days_left = new TimeSpan();
 
-            string positionOne = ASN1format.Substring(0, 2);
             string positionTwo = ASN1format.Substring(3, 2);
             // The second byte is the outer length. Adding 2 for the tag and length bytes gives the
             // total byte count. For example, "30 22 ..." means 0x22 = 34 bytes of content, so 36
@@ -468,8 +454,6 @@ namespace Valnonix.DigitalSigner
                                     // so any trailing bytes stop the parse.
                                     if (tag_2_len_hex == (ASN1Dat2len / 2))
                                     {
-                                        b_eesp_CERT = true;
-                                        string prefix_tag = ASN1format.Substring(0, 1);
                                         // The date bytes are ASCII digits, so each digit takes two
                                         // hex characters. The year uses 8 characters, the month 4
                                         // and the day 4.
@@ -567,16 +551,14 @@ namespace Valnonix.DigitalSigner
         /// </summary>
         private void eespExtract_Priv_keys(string not_after, TimeSpan SK_days_left, string sign_key_expiry)
         {
-            TimeSpan NEWExpire_t; NEWExpire_t = new TimeSpan();
+            TimeSpan NEWExpire_t;
 
-            string extendedkeyusage = not_after;
-
-            int index1 = extendedkeyusage.IndexOf(",");
+            int index1 = not_after.IndexOf(",");
             if (index1 != -1)
             {
                 // Skips past the first comma and the space after it. The date is expected to start
                 // there.
-                string _1st_date = extendedkeyusage.Substring(index1 + 2);
+                string _1st_date = not_after.Substring(index1 + 2);
 
                 int index2 = _1st_date.IndexOf(",");
                 int index3 = _1st_date.IndexOf(":");
@@ -668,7 +650,6 @@ namespace Valnonix.DigitalSigner
             int i = 0;
             int iPos = 0;
             int iPosAfter = 0;
-            int iLength = 0;
 
             // The numeric OID form is renamed so that a single search finds the serial number
             // however Windows printed it.
@@ -679,10 +660,7 @@ namespace Valnonix.DigitalSigner
             String attribute = "";
             String partnerIDAttribute = "";
 
-            iLength = DN.Length;
-            int index_number = 0;
-
-            index_number = cleanedDN.ToLower().IndexOf("+ serialnumber=");
+            int index_number = cleanedDN.ToLower().IndexOf("+ serialnumber=");
             if (index_number > -1)
             {
                 // Handles a serial number joined after another RDN with "+". It is cut up to the
@@ -738,7 +716,7 @@ namespace Valnonix.DigitalSigner
             return formatedDN;
         }       
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void frmMain_Load(object sender, EventArgs e)
         {
             slotRetrieve.RunWorkerAsync();
         }
@@ -781,8 +759,6 @@ namespace Valnonix.DigitalSigner
             }
             if (dropped != null)
             {
-                ListViewItem entry = new ListViewItem();
-
                 for (int i = 0; i < dropped.Length; i++)
                 {
                     // Searches item text, which is the file name, against the full path. Whether a
@@ -805,7 +781,6 @@ namespace Valnonix.DigitalSigner
                 if (lvFilesToBeSigned.Items.Count >1)
                 {
                     tsViewDocument.Enabled = false;
-                    tsVerify.Enabled = false;
                     tsVerify.Enabled = false;
                 }
             }
