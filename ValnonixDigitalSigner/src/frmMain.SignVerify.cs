@@ -18,7 +18,7 @@ namespace Valnonix.DigitalSigner
 		private void fileList1_DoubleClick(object sender, System.EventArgs e)
 		{
             string my_full_path = fileList1.SelectedItems.Count > 0 ? fileList1.SelectedItems[0].FilePath : "";
-            bool badt = false;
+            bool insideZip = false;
             if (my_full_path.ToUpper().Contains(".ZIP\\"))
             {
                 // Cut the path just after ".zip" so the archive itself can be checked. For
@@ -28,11 +28,11 @@ namespace Valnonix.DigitalSigner
                 my_full_path = my_full_path.Substring(0, my_full_path.ToUpper().IndexOf(".ZIP\\") + 4);
                 if (System.IO.File.Exists(my_full_path))
                 {
-                    badt = true;
+                    insideZip = true;
 
                 }
             }
-            if (badt == true)
+            if (insideZip)
             {
                 MessageBox.Show("Attempting to add a file within a zip file. User is required to unzip the file first.", "Double-Click file",MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
                 return;
@@ -140,9 +140,8 @@ namespace Valnonix.DigitalSigner
 		#region "Sign Button Event"
 		private void tsSign_Click(object sender, System.EventArgs e)
 		{			
-			string dest_folder, custom_dest_folder;
 			//get desitination folder
-			dest_folder = custom_dest_folder = Settings.Default.outputFolderPath;
+			string custom_dest_folder = Settings.Default.outputFolderPath;
 			int mode = Settings.Default.folderMode;
 			string tempfolder="";
 			
@@ -442,34 +441,30 @@ namespace Valnonix.DigitalSigner
 				}
 				else if(resultString[0].IndexOf("tempOutput") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("blank") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("filename_truncated") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("(V3Err) Verify Failed") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("(V7Err) Verify Failed") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("verification incomplete") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				//set txtSignerInfo based on string array from verify method
 				txtSignerInfo.Lines = resultString;
-				if (resultString[0].ToUpper().IndexOf("VERIFY FAILED") <=0 )
-				{
-					txtSignerInfo.Lines = resultString;
-				}
 				// The "<Corrupted>" prefix set above is what turns the text red. Any other result,
 				// including a successful one, is shown in black.
 				if (resultString[0].IndexOf("This File is <Corrupted> :") >= 0)
@@ -545,9 +540,7 @@ namespace Valnonix.DigitalSigner
 		private void signFileToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
 			//get desitination folder
-			string dest_folder, custom_dest_folder;
-			//get desitination folder
-			dest_folder = custom_dest_folder = Settings.Default.outputFolderPath;
+			string custom_dest_folder = Settings.Default.outputFolderPath;
 			int mode = Settings.Default.folderMode;
 			string tempfolder="";
 			
@@ -759,34 +752,30 @@ namespace Valnonix.DigitalSigner
 				}
 				else if(resultString[0].IndexOf("tempOutput") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("blank") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("filename_truncated") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("(V3Err) Verify Failed") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("(V7Err) Verify Failed") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				else if(resultString[0].IndexOf("verification incomplete") >= 0)
 				{
-					resultString[0] = resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
+					resultString[0] = "This File is <Corrupted> :" + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text ;
 				}
 				//set txtSignerInfo based on string array from verify method
 				txtSignerInfo.Lines = resultString;
-				if (resultString[0].ToUpper().IndexOf("VERIFY FAILED") <=0 )
-				{
-					txtSignerInfo.Lines = resultString;
-				}
 				if (resultString[0].IndexOf("This File is <Corrupted> :") >= 0)
 				{
 					txtSignerInfo.ForeColor = Color.Red;
