@@ -19,24 +19,12 @@ namespace Valnonix.DigitalSigner
 		/// </summary>
 		private void tsViewDocument_Click(object sender, System.EventArgs e)
 		{
-            string foldermodepath;
-            foldermodepath = Properties.Settings.Default.outputFolderPath;
-
-            int foldermode;
-            foldermode = Properties.Settings.Default.folderMode;
-            ArrayList tempDirectoryList;
-			tempDirectoryList = new ArrayList();
-			ArrayList outputDirDirectoryList;
-			outputDirDirectoryList = new ArrayList();
-			string strViewFile;
-			strViewFile = "";
-			string tempDirCreated;
-			tempDirCreated = "";
-			bool errorOccured;
-			errorOccured = false;
+            ArrayList tempDirectoryList = new ArrayList();
+			string strViewFile = "";
+			string tempDirCreated = "";
+			bool errorOccured = false;
 			string[] files;
-			int numPages;
-			numPages = 1;
+			int numPages = 1;
 
 			try
 			{
@@ -56,12 +44,8 @@ namespace Valnonix.DigitalSigner
 					{
 						txtSignerInfo.Clear();
 
-						string[] filesToExtractZip;
-						filesToExtractZip = new string[1];
-						string[] outputPath;
-						outputPath = new string[1];
-						string[] result;
-						result = new string[1];
+						string[] filesToExtractZip = new string[1];
+						string[] result = new string[1];
 
 						filesToExtractZip[0]=lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text;
 						// A random folder name under the temp path keeps this package's output
@@ -69,12 +53,11 @@ namespace Valnonix.DigitalSigner
 						// as belonging to this package.
 						tempDirCreated = (Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
 						Directory.CreateDirectory(tempDirCreated);
-						outputPath[0]=tempDirCreated;
 
 						// The third argument is 1 here and in tsExtract_Click, and 0 in
 						// extractToolStripMenuItem_Click. Only the first result string is used,
 						// because exactly one file is passed in.
-						result[0] = crypto.ExtractToFolder(filesToExtractZip, outputPath[0],1)[0];
+						result[0] = crypto.ExtractToFolder(filesToExtractZip, tempDirCreated,1)[0];
 						// The failure check below reads the result as it came back, before the
 						// branches swap its marker for the user's message.
 						string extractResult = result[0];
@@ -97,44 +80,32 @@ namespace Valnonix.DigitalSigner
 							// the package path, and the signer box shows it followed by a blank
 							// line.
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp1;
-							signerTemp1 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp1;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 						else if (result[0].IndexOf("blank")>=0)
 						{
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp2;
-							signerTemp2 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp2;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 						else if (result[0].IndexOf("filename_truncated")>=0)
 						{
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp3;
-							signerTemp3 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp3;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 						else if (result[0].IndexOf("(V3Err) Verify Failed")>=0)
 						{
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp5;
-							signerTemp5 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp5;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 						else if (result[0].IndexOf("(V7Err) Verify Failed") >= 0)
 						{
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp6;
-							signerTemp6 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp6;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 						else if (result[0].IndexOf("verification incomplete") >= 0)
 						{
 							result[0] = result[0].Replace(result[0],"File is either corrupted or not a valid signed file : " + lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-							string[] signerTemp7;
-							signerTemp7 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp7;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 
 						// The test is made in upper case, so any casing of "verify failed"
@@ -156,9 +127,7 @@ namespace Valnonix.DigitalSigner
 							numPages = files.Length;
 							strViewFile = numPages == 0 ? "" : Path.Combine(tempDirCreated, files[0]);
 
-							string[] signerTemp4;
-							signerTemp4 = new string[2]{result[0],string.Empty};
-							txtSignerInfo.Lines=signerTemp4;
+							txtSignerInfo.Lines=new string[2]{result[0],string.Empty};
 						}
 					}
 					else
@@ -170,8 +139,7 @@ namespace Valnonix.DigitalSigner
 					// with no viewer chosen here.
 					if (!errorOccured && numPages == 1)
 					{
-						Process p;
-						p = new Process();
+						Process p = new Process();
 
 						try
 						{
@@ -229,17 +197,13 @@ namespace Valnonix.DigitalSigner
         /// </summary>
         private void extractToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string foldermodepath;
-            foldermodepath = foldermodepath = Properties.Settings.Default.outputFolderPath;
-
-            int foldermode;
-            foldermode = Properties.Settings.Default.folderMode;
+            string foldermodepath = Properties.Settings.Default.outputFolderPath;
+            int foldermode = Properties.Settings.Default.folderMode;
             ArrayList tempDirectoryList = new ArrayList();
             ArrayList verifyResult = new ArrayList();
 
             int counter = 0;
             ArrayList outputDirDirectoryList = new ArrayList();
-            int numFilesSignerResult;
 
             try
             {
@@ -253,11 +217,10 @@ namespace Valnonix.DigitalSigner
 
                     string[] filesToExtract = new string[lvFilesToBeSigned.Items.Count];
                     string[] outputPath = new string[lvFilesToBeSigned.Items.Count];
-                    string[] tempDirCreated = new string[lvFilesToBeSigned.Items.Count];
                     string[] result = new string[lvFilesToBeSigned.Items.Count];
                     bool errorOccured = false;
                     string folderpath = "";
-                    string tempDirCreated2 = "";
+                    string tempDirCreated = "";
                     for (int i = 0; i < filesToExtract.Length; i++)
                     {
                         filesToExtract[i] = lvFilesToBeSigned.Items[i].SubItems[1].Text;
@@ -285,8 +248,8 @@ namespace Valnonix.DigitalSigner
                     {
                         // Each package gets a fresh temp folder. Its files are moved out of that
                         // folder later, not out of the output folder.
-                        tempDirCreated2 = (Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-                        Directory.CreateDirectory(tempDirCreated2);
+                        tempDirCreated = (Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+                        Directory.CreateDirectory(tempDirCreated);
 
                         // A folderMode outside 1 to 3 leaves outputPath[j] null.
                         if (foldermode == 1)
@@ -306,7 +269,7 @@ namespace Valnonix.DigitalSigner
                         }
 
                         string[] filesToExtractZip2 = new string[] { filesToExtract[j] };
-                        result[j] = crypto.ExtractToFolder(filesToExtractZip2, tempDirCreated2, 0)[0];
+                        result[j] = crypto.ExtractToFolder(filesToExtractZip2, tempDirCreated, 0)[0];
                         // The failure check below reads the result as it came back, before the
                         // branches swap its marker for the user's message.
                         string extractResult = result[j];
@@ -393,7 +356,7 @@ namespace Valnonix.DigitalSigner
                             // in tempDirectoryList pairs with index i in outputDirDirectoryList.
                             // Only packages that did not raise errorOccured are recorded, and only
                             // these are moved and later cleaned up.
-                            tempDirectoryList.Add(tempDirCreated2);
+                            tempDirectoryList.Add(tempDirCreated);
                             outputDirDirectoryList.Add(outputPath[j]);
                         }
                     }
@@ -471,7 +434,7 @@ namespace Valnonix.DigitalSigner
                             }//inner foreach
                         }//for
                     }
-                    else if (errorOccured)
+                    else
                     {
                         // When any package set errorOccured, only the packages recorded in the
                         // paired lists are moved, each to its own recorded output folder.
@@ -560,14 +523,11 @@ namespace Valnonix.DigitalSigner
 
             // The summary header is added only when at least one package matched a marker. With no
             // matches, only the per-package lines are shown.
-            if (counter != 0 && counter > 0)
+            if (counter > 0)
             {
-                numFilesSignerResult = lvFilesToBeSigned.Items.Count;
-                string totalItems = numFilesSignerResult.ToString();
-                string numItems = counter.ToString();
                 showSignerDetails.Add("Summary");
                 showSignerDetails.Add("=================================================================================");
-                showSignerDetails.Add("All files extracted :  " + numItems + " out of " + totalItems + " File(s) corrupted");
+                showSignerDetails.Add("All files extracted :  " + counter + " out of " + lvFilesToBeSigned.Items.Count + " File(s) corrupted");
                 showSignerDetails.Add("=================================================================================");
             }
 
@@ -576,7 +536,6 @@ namespace Valnonix.DigitalSigner
                 showSignerDetails.Add((string)verifyResult[loopcount]);
             }
             string[] signerTemp = new string[showSignerDetails.Count];
-            string[] outputForSelectedSigOnly = new string[verifyResult.Count];
             string keyWord = "<Corrupted>";
 
             for (int count = 0; count < showSignerDetails.Count; count++)
@@ -612,17 +571,13 @@ namespace Valnonix.DigitalSigner
         /// </summary>
         private void tsExtract_Click(object sender, System.EventArgs e)
 		{
-            string foldermodepath;
-            foldermodepath = foldermodepath = Properties.Settings.Default.outputFolderPath;
-
-            int foldermode;
-            foldermode = Properties.Settings.Default.folderMode;
+            string foldermodepath = Properties.Settings.Default.outputFolderPath;
+            int foldermode = Properties.Settings.Default.folderMode;
             ArrayList tempDirectoryList = new ArrayList();
 			ArrayList verifyResult = new ArrayList();
 			
 			int counter = 0;
 			ArrayList outputDirDirectoryList = new ArrayList();
-			int numFilesSignerResult;
 			
 			try
 			{
@@ -636,11 +591,10 @@ namespace Valnonix.DigitalSigner
 
 					string[] filesToExtract = new string[lvFilesToBeSigned.Items.Count];
 					string[] outputPath = new string[lvFilesToBeSigned.Items.Count];
-					string[] tempDirCreated = new string[lvFilesToBeSigned.Items.Count];
 					string[] result = new string[lvFilesToBeSigned.Items.Count];
 					bool errorOccured = false;
 					string folderpath = "";
-					string tempDirCreated2 = "";
+					string tempDirCreated = "";
 					for (int i=0; i< filesToExtract.Length; i++)
 					{
 						filesToExtract[i] = lvFilesToBeSigned.Items[i].SubItems[1].Text;
@@ -661,8 +615,8 @@ namespace Valnonix.DigitalSigner
 					
 					for (int j=0; j < filesToExtract.Length; j++ )
 					{
-						tempDirCreated2 = (Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-						Directory.CreateDirectory(tempDirCreated2);
+						tempDirCreated = (Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+						Directory.CreateDirectory(tempDirCreated);
 						
 						if (foldermode == 1)
 						{
@@ -681,7 +635,7 @@ namespace Valnonix.DigitalSigner
 						}
 						
 						string[] filesToExtractZip2= new string[]{filesToExtract[j]};
-						result[j] = crypto.ExtractToFolder(filesToExtractZip2,tempDirCreated2, 1)[0];
+						result[j] = crypto.ExtractToFolder(filesToExtractZip2,tempDirCreated, 1)[0];
 						// The failure check below reads the result as it came back, before the
 						// branches swap its marker for the user's message.
 						string extractResult = result[j];
@@ -760,7 +714,7 @@ namespace Valnonix.DigitalSigner
 						{
 							// These two lists must grow together, because the move loops index
 							// them in parallel.
-							tempDirectoryList.Add(tempDirCreated2);
+							tempDirectoryList.Add(tempDirCreated);
 							outputDirDirectoryList.Add(outputPath[j]);
 						}
 					}
@@ -827,7 +781,7 @@ namespace Valnonix.DigitalSigner
 							}//inner foreach
 						}//for
 					}
-					else if (errorOccured)
+					else
 					{
 						for (int iMove = 0; iMove < outputDirDirectoryList.Count; iMove++)
 						{
@@ -910,14 +864,11 @@ namespace Valnonix.DigitalSigner
 			}
 			ArrayList showSignerDetails = new ArrayList();
 
-            if (counter != 0 && counter > 0)
+            if (counter > 0)
             {
-                numFilesSignerResult = lvFilesToBeSigned.Items.Count;
-                string totalItems = numFilesSignerResult.ToString();
-                string numItems = counter.ToString();
                 showSignerDetails.Add("Summary");
                 showSignerDetails.Add("=================================================================================");
-                showSignerDetails.Add("All files extracted :  " + numItems + " out of " + totalItems + " File(s) corrupted");
+                showSignerDetails.Add("All files extracted :  " + counter + " out of " + lvFilesToBeSigned.Items.Count + " File(s) corrupted");
                 showSignerDetails.Add("=================================================================================");
             }
 
@@ -926,7 +877,6 @@ namespace Valnonix.DigitalSigner
                 showSignerDetails.Add((string)verifyResult[loopcount]);
             }
             string[] signerTemp = new string[showSignerDetails.Count];
-            string[] outputForSelectedSigOnly = new string[verifyResult.Count];
             string keyWord = "<Corrupted>";
 
             for (int count = 0; count < showSignerDetails.Count; count++)
