@@ -63,10 +63,7 @@ namespace Valnonix.DigitalSigner
 		
 		private void viewFileToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
-			string filesToBeExtractedTo = Properties.Settings.Default.outputFolderPath;
-			string folderMode = Properties.Settings.Default.folderMode.ToString();
 			ArrayList arFilesToBeRemoved = new ArrayList();
-			ArrayList selectedFilesFullName = new ArrayList();
 			string tempOutputFolder ="";
 			string tempExtractedOutputFile = "";
 			int totalExtractedFile = 1;
@@ -86,7 +83,7 @@ namespace Valnonix.DigitalSigner
 
 				// Only .ENT files are extracted to a temp folder before viewing; any other file is
 				// opened directly from its own path in the else branch.
-				if(this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text.ToString().ToUpper().EndsWith(".ENT"))
+				if(this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text.ToUpper().EndsWith(".ENT"))
 				{
 					this.txtSignerInfo.Clear();
 					string[] toBeViewed = new string[1];
@@ -192,7 +189,7 @@ namespace Valnonix.DigitalSigner
                         process.Start();
                         process.Close();
                     }
-					catch (Exception exx)
+					catch (Exception)
 					{
 						process.Close();
 						MessageBox.Show("Unable to view selected document.","View File",MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
@@ -219,7 +216,7 @@ namespace Valnonix.DigitalSigner
 						Directory.Delete((string)arFilesToBeRemoved[i],true);
 					}
 				}
-				catch(System.Exception ex)
+				catch(Exception)
 				{
 					//do nothing
 				}
@@ -245,7 +242,7 @@ namespace Valnonix.DigitalSigner
 						this.slotRetrieve.RunWorkerAsync(0);
 				}
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
 				//ignore any exception thrown by the slots access.
 			}
@@ -263,7 +260,7 @@ namespace Valnonix.DigitalSigner
 			if(lblTokenInfo.Text.StartsWith("Token present"))
 			{
 				//loggedIn is 1 for a successful log in
-				eToken.PKCS11.Session session = eToken.PKCS11.OpenSession(this.slot,6);
+				eToken.PKCS11.Session session = eToken.PKCS11.OpenSession(this.slot, (eToken.PKCS11.CK_SESSION)(eToken.PKCS11.CKF_SERIAL_SESSION | eToken.PKCS11.CKF_RW_SESSION));
 				// The Login return code picks the message below; only code 0 counts as a
 				// successful login and sets loggedIn to 1.
 				int loginCode = session.Login(1, null);
@@ -377,7 +374,7 @@ namespace Valnonix.DigitalSigner
 				int totalTokens = slots.Length;
 				noTknDriver = false;
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
 				noTknDriver = true;
 				
@@ -530,7 +527,7 @@ namespace Valnonix.DigitalSigner
 					{
 						for(int i=0;i<lvFilesToBeSigned.Items.Count ;i++)
 						{
-							ListViewItem addedFiles = (ListViewItem) lvFilesToBeSigned.Items[i];
+							ListViewItem addedFiles = lvFilesToBeSigned.Items[i];
 
 							// A file counts as a duplicate only when both its name and full path
 							// match an item already in the list.
@@ -545,12 +542,12 @@ namespace Valnonix.DigitalSigner
 					{
 						newItem.SubItems.Add(folderTree1.SelectedNode.FilePath);
 
-						FileInfo fileLength = new FileInfo(selectedPath);
+						FileInfo fileInfo = new FileInfo(selectedPath);
 						// Size is rounded up to whole KB, so a 1-byte file shows 1 KB and a
 						// 1025-byte file shows 2 KB.
-						double temp = System.Math.Ceiling(fileLength.Length/1024.0d);
+						double fileSize = System.Math.Ceiling(fileInfo.Length/1024.0d);
 
-						newItem.SubItems.Add(Convert.ToString(temp) + " KB");
+						newItem.SubItems.Add(Convert.ToString(fileSize) + " KB");
 						lvFilesToBeSigned.Items.Add(newItem);
 
 						// Verify works only on .ENT files, and view and verify need a single item,
@@ -605,11 +602,9 @@ namespace Valnonix.DigitalSigner
 				//is not an ENT file
 			else if(this.lvFilesToBeSigned.SelectedItems.Count == 1)
 			{
-				// The array size equals the selected count, which is 1 in this branch.
-				ListViewItem[] selVal = new ListViewItem[this.lvFilesToBeSigned.SelectedItems.Count];
-				selVal[0] = this.lvFilesToBeSigned.SelectedItems[0];
+				ListViewItem selected = this.lvFilesToBeSigned.SelectedItems[0];
 
-				if(selVal[0].SubItems[1].Text.ToUpper().EndsWith(".ENT"))
+				if(selected.SubItems[1].Text.ToUpper().EndsWith(".ENT"))
 				{
 					viewFileToolStripMenuItem.Enabled = true;
 					viewSigToolStripMenuItem.Enabled = true;
@@ -637,10 +632,9 @@ namespace Valnonix.DigitalSigner
 			// clear handlers.
 			if(this.lvFilesToBeSigned.SelectedItems.Count == 1)
 			{
-				ListViewItem[] selVal = new ListViewItem[this.lvFilesToBeSigned.SelectedItems.Count];
-				selVal[0] = this.lvFilesToBeSigned.SelectedItems[0];
+				ListViewItem selected = this.lvFilesToBeSigned.SelectedItems[0];
 
-				if(selVal[0].SubItems[1].Text.ToUpper().EndsWith(".ENT"))
+				if(selected.SubItems[1].Text.ToUpper().EndsWith(".ENT"))
 				{
 					this.tsVerify.Enabled = true;
 					this.tsViewDocument.Enabled = true;
@@ -759,8 +753,6 @@ namespace Valnonix.DigitalSigner
                     throw new ApplicationException("More than 10 files have been selected in the Work Area for validation with Approval Letter. Please select 10 or less files for validation.");
                 }
                 this.txtSignerInfo.Clear();
-                string[] toBeViewed = new string[this.lvFilesToBeSigned.Items.Count];
-                string[] filePaths = new string[this.lvFilesToBeSigned.Items.Count];
 
                 if (this.lvFilesToBeSigned.SelectedItems.Count == 0)
                 {
@@ -813,9 +805,9 @@ namespace Valnonix.DigitalSigner
                     // The tool's output is split on this fixed banner line and only the text after
                     // it is shown. If the banner is absent the array has one element and indexing
                     // [1] throws, which lands in the catch below.
-                    string[] getMessage = processOutput.Split(new string[] { "## Invalid configuration in yaml file, masking functionality will be disabled." }, System.StringSplitOptions.None);
-                    getMessage[1] = getMessage[1].TrimStart(new char[] { '\r', '\n' });
-                     output = output + getMessage[1] + Environment.NewLine;
+                    string[] outputParts = processOutput.Split(new string[] { "## Invalid configuration in yaml file, masking functionality will be disabled." }, System.StringSplitOptions.None);
+                    outputParts[1] = outputParts[1].TrimStart(new char[] { '\r', '\n' });
+                     output = output + outputParts[1] + Environment.NewLine;
                     txtSignerInfo.Text = "";
                 }
                 catch (Exception ex)
@@ -858,8 +850,6 @@ namespace Valnonix.DigitalSigner
                     throw new ApplicationException("More than 10 files have been selected in the Work Area for QR code Generation. Please select 10 or less files for for QR code Generation.");
                 }
                 this.txtSignerInfo.Clear();
-                string[] toBeViewed = new string[this.lvFilesToBeSigned.Items.Count];
-                string[] filePaths = new string[this.lvFilesToBeSigned.Items.Count];
 
                 if (this.lvFilesToBeSigned.SelectedItems.Count == 0)
                 {
@@ -892,9 +882,9 @@ namespace Valnonix.DigitalSigner
                         // Same banner split as the approval check; if the banner is missing, [1]
                         // throws and this file is reported as an error instead of stopping the
                         // remaining files.
-                        string[] getMessage = processOutput.Split(new string[] { "## Invalid configuration in yaml file, masking functionality will be disabled." }, System.StringSplitOptions.None);
-                        getMessage[1] = getMessage[1].TrimStart(new char[] { '\r', '\n' });
-                        output = output + "[File "+(i+1)+"] " + getMessage[1];
+                        string[] outputParts = processOutput.Split(new string[] { "## Invalid configuration in yaml file, masking functionality will be disabled." }, System.StringSplitOptions.None);
+                        outputParts[1] = outputParts[1].TrimStart(new char[] { '\r', '\n' });
+                        output = output + "[File "+(i+1)+"] " + outputParts[1];
                         txtSignerInfo.Text = "";
                     }
                     catch (Exception ex)

@@ -45,11 +45,6 @@ namespace eToken
             return new Session(slot);
         }
 
-        public static Session OpenSession(Slot slot, int flags)
-        {
-            return OpenSession(slot, (CK_SESSION)flags);
-        }
-
         public class Slot
         {
             internal readonly string Token;
