@@ -18,9 +18,9 @@ namespace Install_Certs
                 // executable that is created when it is missing.
                 AppPath =   Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 Directory.CreateDirectory($@"{AppPath}\logs");
-                using (TextWriter tw2 = new StreamWriter($@"{AppPath}\logs\install.log"))
+                using (TextWriter logWriter = new StreamWriter($@"{AppPath}\logs\install.log"))
                 {
-                    tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Beginning Installation of CA Certs and NConfig.ini...");
+                    logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Beginning Installation of CA Certs and NConfig.ini...");
                     Console.WriteLine("Beginning Installation of CA Certs and NConfig.ini...");
                     // Both stores are LocalMachine, so Open with ReadWrite fails without
                     // administrator rights and the catch below reports it.
@@ -45,13 +45,13 @@ namespace Install_Certs
                     if (TestCert1.Thumbprint.Equals("341599E3E89A56CA51793CA2C10D64C2F19226CB"))
                     {
                         RootCertStore.Add(TestCert1);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 1 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 1 cert...");
                         Console.WriteLine("Installed Valnonix Test CA cert...");
                     }
                     if (TestCert2.Thumbprint.Equals("5CFF4654B24FCCB214046B0C97CCB667EF95F322"))
                     {
                         RootCertStore.Add(TestCert2);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 2 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 2 cert...");
                         Console.WriteLine("Installed Valnonix Test CA 2 cert...");
                     }
                     if (TestCert3.Thumbprint.Equals("A4BCD24DC01FF33748BE7B479037849B43FA51E4"))
@@ -60,58 +60,56 @@ namespace Install_Certs
                         // the root store. Moving one to the wrong store changes how chains are
                         // built.
                         CACertStore.Add(TestCert3);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 2-1 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix Test CA 2-1 cert...");
                         Console.WriteLine("Installed Valnonix Test CA 2-1 cert...");
                     }
                     if (PreProdCert1.Thumbprint.Equals("55C86F7414AC8BDD6814F4D86AF15F3710E104D0"))
                     {
                         RootCertStore.Add(PreProdCert1);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 1 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 1 cert...");
                         Console.WriteLine("Installed Valnonix CA cert...");
                     }
                     if (PreProdCert2.Thumbprint.Equals("0AB5C3CD7448B86D711E77A549838B87CE525F7F"))
                     {
                         RootCertStore.Add(PreProdCert2);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2 cert...");
                         Console.WriteLine("Installed Valnonix CA 2 cert...");
                     }
                     if (PreProdCert3.Thumbprint.Equals("111AA9D4D2E9E3778CFF71865CF8BBE81CDF42A8"))
                     {
                         CACertStore.Add(PreProdCert3);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2-1 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2-1 cert...");
                         Console.WriteLine("Installed Valnonix CA 2-1 cert...");
                     }
                     if (PreProdCert4.Thumbprint.Equals("A96ED093D62678CCF01897940E0E045B4CE90B28"))
                     {
                         CACertStore.Add(PreProdCert4);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2-2 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 2-2 cert...");
                         Console.WriteLine("Installed Valnonix CA 2-2 cert...");
                     }
                     if (ProdCert1.Thumbprint.Equals("BD2FE2FCF9C559B58DB9ACA18D8D98093BF2027C"))
                     {
                         RootCertStore.Add(ProdCert1);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 3 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 3 cert...");
                         Console.WriteLine("Installed Valnonix CA 3 cert...");
                     }
                     if (ProdCert2.Thumbprint.Equals("2C9EA2E5F31C0FB87EEE8C2E01AB73B03ABA442D"))
                     {
                         CACertStore.Add(ProdCert2);
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 3-1 cert...");
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed Valnonix CA 3-1 cert...");
                         Console.WriteLine("Installed Valnonix CA 3-1 cert...");
                     }
                     RootCertStore.Close();
                     CACertStore.Close();
-                    String DestFilePath32 = "";     
                     // This path is the 32-bit system folder. The copy there is deleted and never
                     // rewritten, so only the folder from SpecialFolder.System keeps NConfig.ini.
-                    String System32Path = System.Environment.GetEnvironmentVariable("WINDIR") + @"\SysWOW64\NConfig.ini";
+                    String SysWow64Path = System.Environment.GetEnvironmentVariable("WINDIR") + @"\SysWOW64\NConfig.ini";
                     // For a 32-bit process on 64-bit Windows, SpecialFolder.System is redirected
                     // by the file system to SysWOW64, so the file may land there rather than in
                     // System32.
-                    DestFilePath32 = System.Environment.GetFolderPath(Environment.SpecialFolder.System).ToString() + @"\NConfig.ini";
+                    String DestFilePath32 = System.Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\NConfig.ini";
 
-                    string CommonAppPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData).ToString();
-                    string AppExePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location.ToString());
+                    string CommonAppPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
                     
                     if (File.Exists(DestFilePath32))
@@ -119,25 +117,24 @@ namespace Install_Certs
                         File.Delete(DestFilePath32);
                     }
 
-                    if (File.Exists(System32Path))
+                    if (File.Exists(SysWow64Path))
                     {
-                        File.Delete(System32Path);
+                        File.Delete(SysWow64Path);
                     }
 
                     // The append flag is false, so any file still present is overwritten. The
                     // deletes above only matter when no rewrite follows.
-                    using (TextWriter tw = new StreamWriter(DestFilePath32, false))
+                    using (TextWriter iniWriter = new StreamWriter(DestFilePath32, false))
                     {
-                        // This folder differs from the one created at the end of Main, so the
-                        // logLocation written here is not created by this program.
-                        tw.WriteLine(@"logLocation = " + CommonAppPath + @"\Valnonix Digital Signer\NDSlogs");
-                        tw.WriteLine("rollover = 10");
+                        // The logLocation written here is the folder created at the end of Main.
+                        iniWriter.WriteLine(@"logLocation = " + CommonAppPath + @"\Valnonix Digital Signer\NDSlogs");
+                        iniWriter.WriteLine("rollover = 10");
                         // The trailing backslash is kept so the value is a directory prefix, for
                         // example C:\App\ when running from C:\App.
-                        tw.WriteLine(@"V3JavaPath = " + AppExePath + @"\");
-                        tw.WriteLine(@"timeout = 1");
-                        tw.Close();
-                        tw2.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed NConfig.ini to System32 folder...");
+                        iniWriter.WriteLine(@"V3JavaPath = " + AppPath + @"\");
+                        iniWriter.WriteLine(@"timeout = 1");
+                        iniWriter.Close();
+                        logWriter.WriteLine("[" + System.DateTime.Now.ToString() + "] " + "Installed NConfig.ini to System32 folder...");
                         Console.WriteLine("Installed NConfig.ini to System folder...");
 
                     }
