@@ -87,7 +87,7 @@ namespace Valnonix.DigitalSigner
 				{
 					this.txtSignerInfo.Clear();
 					string[] toBeViewed = new string[1];
-					string[] extractedOutputPath = new string[1];
+					string[] resultText = new string[1];
 					string[] filePaths = new string[1];
 					toBeViewed[0] = this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text;
 
@@ -97,60 +97,60 @@ namespace Valnonix.DigitalSigner
 					Directory.CreateDirectory(tempOutputFolder);
 					// ExtractToFolder returns one message string per input file; known error texts
 					// in it are swapped below for one general message for the user.
-					extractedOutputPath[0] = crypto.ExtractToFolder(toBeViewed,tempOutputFolder,1)[0];
+					resultText[0] = crypto.ExtractToFolder(toBeViewed,tempOutputFolder,1)[0];
 					// The failure check below reads the result as it came back, before the
 					// branches swap its marker for the user's message.
-					string extractResult = extractedOutputPath[0];
-					if(extractedOutputPath[0].IndexOf("ASN.1 Decoding Fail") >= 0)
+					string extractResult = resultText[0];
+					if(resultText[0].IndexOf("ASN.1 Decoding Fail") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace("ASN.1 Decoding Fail","File is either corrupted or not a valid signed file");
+						resultText[0] = resultText[0].Replace("ASN.1 Decoding Fail","File is either corrupted or not a valid signed file");
 					}
-					else if(extractedOutputPath[0].IndexOf("Unable to retrieve DN") >= 0)
+					else if(resultText[0].IndexOf("Unable to retrieve DN") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace("Unable to retrieve DN","File is either corrupted or not a valid signed file");
+						resultText[0] = resultText[0].Replace("Unable to retrieve DN","File is either corrupted or not a valid signed file");
 					}
-					else if(extractedOutputPath[0].IndexOf("Unable to retrieve signing time") >= 0)
+					else if(resultText[0].IndexOf("Unable to retrieve signing time") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace("Unable to retrieve signing time","File is either corrupted or not a valid signed file");
+						resultText[0] = resultText[0].Replace("Unable to retrieve signing time","File is either corrupted or not a valid signed file");
 					}
-					else if(extractedOutputPath[0].IndexOf("Unable to retrieve original filename") >= 0)
+					else if(resultText[0].IndexOf("Unable to retrieve original filename") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace("Unable to retrieve original filename","File is either corrupted or not a valid signed file");
+						resultText[0] = resultText[0].Replace("Unable to retrieve original filename","File is either corrupted or not a valid signed file");
 					}
-					else if(extractedOutputPath[0].IndexOf("tempOutput") >= 0)
+					else if(resultText[0].IndexOf("tempOutput") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
-					else if(extractedOutputPath[0].IndexOf("blank") >= 0)
+					else if(resultText[0].IndexOf("blank") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
-					else if(extractedOutputPath[0].IndexOf("filename_truncated") >= 0)
+					else if(resultText[0].IndexOf("filename_truncated") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
-					else if(extractedOutputPath[0].IndexOf("(V3Err) Verify Failed") >= 0)
+					else if(resultText[0].IndexOf("(V3Err) Verify Failed") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
-					else if(extractedOutputPath[0].IndexOf("(V7Err) Verify Failed") >= 0)
+					else if(resultText[0].IndexOf("(V7Err) Verify Failed") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
-					else if(extractedOutputPath[0].IndexOf("verification incomplete") >= 0)
+					else if(resultText[0].IndexOf("verification incomplete") >= 0)
 					{
-						extractedOutputPath[0] = extractedOutputPath[0].Replace(extractedOutputPath[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						resultText[0] = resultText[0].Replace(resultText[0],"File is either corrupted or not a valid signed file : " + this.lvFilesToBeSigned.SelectedItems[0].SubItems[1].Text);
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
 					// The check uses > 0, not >= 0, so a message that begins with VERIFY FAILED at
@@ -167,7 +167,7 @@ namespace Valnonix.DigitalSigner
 						filePaths = Directory.GetFiles(tempOutputFolder);
 						totalExtractedFile = filePaths.Length;
 						tempExtractedOutputFile = totalExtractedFile == 0 ? "" : Path.Combine(tempOutputFolder,filePaths[0]);
-						string [] displayText = {extractedOutputPath[0],string.Empty};
+						string [] displayText = {resultText[0],string.Empty};
 						this.txtSignerInfo.Lines = displayText;
 					}
 				}
